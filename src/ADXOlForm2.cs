@@ -159,7 +159,7 @@ namespace BelleLia
                     this.Visible = !mailItem.Sent;
                     // Only the MailItem wrapper is released here; the inspector reference is not
                     // released.
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(mailItem);
+                    OutlookUtil.ReleaseComObject(mailItem);
                 }
             }
             catch (System.Exception ex)

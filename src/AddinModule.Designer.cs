@@ -151,7 +151,7 @@ namespace BelleLia {
         log.Error(e, "Exception in AddinModule.import_Click");
         MessageBox.Show(rm.GetString("ccsEmailsNOTSAVED"), "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
       } finally {
-        if (explorers != null) Marshal.ReleaseComObject(explorers);
+        if (explorers != null) OutlookUtil.ReleaseComObject(explorers);
       }
     }
     
@@ -214,9 +214,9 @@ namespace BelleLia {
         log.Error(e, "Exception in AddinModule.importComplex_Click");
         MessageBox.Show(rm.GetString("ccsEmailsNOTSAVED"), "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
       } finally {
-        if (explorers != null) Marshal.ReleaseComObject(explorers);
-        if (selection != null) Marshal.ReleaseComObject(selection);
-        if (explorer != null) Marshal.ReleaseComObject(explorer);
+        if (explorers != null) OutlookUtil.ReleaseComObject(explorers);
+        if (selection != null) OutlookUtil.ReleaseComObject(selection);
+        if (explorer != null) OutlookUtil.ReleaseComObject(explorer);
       }
     }
     #endregion
@@ -252,8 +252,8 @@ namespace BelleLia {
         log.Error(e, "Exception in AddinModule.importAttachmentButton_Click");
         MessageBox.Show(rm.GetString("ccsAttachmentsNOTSAVED"), "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
       } finally {
-        if (explorer != null) Marshal.ReleaseComObject(explorer);
-        if (selection != null) Marshal.ReleaseComObject(selection);
+        if (explorer != null) OutlookUtil.ReleaseComObject(explorer);
+        if (selection != null) OutlookUtil.ReleaseComObject(selection);
       }
     }
 
@@ -804,7 +804,7 @@ namespace BelleLia {
                   solvivoAddin.ImportOutgoingEmail(mail, form);
 
                   try {
-                    Microsoft.Office.Interop.Outlook.MAPIFolder folder = ADXOlForm2.targetFolder;
+                    LDOfficeCore.bean.LDFolder folder = ADXOlForm2.targetFolder;
 
                     // add it to the cache
                     IFolderCache folderCache = FolderCache.GetInstance(10);
@@ -848,7 +848,7 @@ namespace BelleLia {
       }
       finally
       {
-        if (root != null) Marshal.ReleaseComObject(root);
+        if (root != null) OutlookUtil.ReleaseComObject(root);
       }
 
       return solviVoFolder;

@@ -12,6 +12,14 @@ namespace BelleLia
     public class OutlookUtil
     {
         /// <summary>
+        /// Releases a COM object; objects that are not COM wrappers are left alone.
+        /// </summary>
+        public static void ReleaseComObject(object o)
+        {
+            if (o != null && System.Runtime.InteropServices.Marshal.IsComObject(o)) System.Runtime.InteropServices.Marshal.ReleaseComObject(o);
+        }
+
+        /// <summary>
         /// Creates a folder
         /// </summary>
         /// <param name="folderName">Name of the folder to create</param>
@@ -38,7 +46,7 @@ namespace BelleLia
                     {
                         // Releases the Folders collection even if Add throws; the returned folder
                         // itself is the caller's to release.
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(oFolders);
+                        ReleaseComObject(oFolders);
                     }
                 }
             }
@@ -66,7 +74,7 @@ namespace BelleLia
 
                     // Non-matching folders are released at once so each iteration does not leave a
                     // COM reference behind.
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(cFolder);
+                    ReleaseComObject(cFolder);
                 }
             }
 
@@ -97,7 +105,7 @@ namespace BelleLia
                 {
                     // Runs after the parent is read, so the Inbox reference is released while the
                     // parent stays alive for the caller.
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(cInbox);
+                    ReleaseComObject(cInbox);
                 }
             }
 
@@ -124,7 +132,7 @@ namespace BelleLia
                 {
                     // The namespace is released after GetDefaultFolder returns; the folder it
                     // returned remains valid for the caller.
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(ns);
+                    ReleaseComObject(ns);
                 }
             }
 
@@ -155,7 +163,7 @@ namespace BelleLia
                     {
                         // Releases only the Items collection; the new item is returned unsaved and
                         // the caller owns it.
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(oItems);
+                        ReleaseComObject(oItems);
                     }
                 }
             }

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Resources;
 using System.Windows.Forms;
 
-namespace BelleLia.form {
+namespace BelleLia {
     /// <summary>
     /// Lists a mail's attachments, all ticked; the user unticks the ones not to save and may rename the others.
     /// </summary>

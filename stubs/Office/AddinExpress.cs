@@ -157,7 +157,8 @@ namespace AddinExpress.OL
         {
             ADXOlForm form = (ADXOlForm)Activator.CreateInstance(formType);
             form.InspectorObj = inspector;
-            form.FormClosed += (s, e) => forms.Remove(form);
+            form.TopLevel = false; // embedded in the inspector window
+            form.Disposed += (s, e) => forms.Remove(form);
             forms.Add(form);
             form.RaiseBeforeFormShow();
             return form;

@@ -28,13 +28,11 @@ namespace LDOfficeCore.form
             Controls.Add(buttons);
             AcceptButton = ok;
             CancelButton = cancel;
-            tree.AfterSelect += (s, e) => { ok.Enabled = true; FolderSelected((LDFolder)e.Node.Tag); };
+            tree.AfterSelect += (s, e) => { ok.Enabled = true; SelectionFolderForSave = (LDFolder)e.Node.Tag; FolderSelected(SelectionFolderForSave); };
         }
 
-        public LDFolder SelectionFolderForSave
-        {
-            get { return tree.SelectedNode == null ? null : (LDFolder)tree.SelectedNode.Tag; }
-        }
+        /// <summary>The folder selected last; kept, as the tree drops its selection when the dialog closes.</summary>
+        public LDFolder SelectionFolderForSave { get; private set; }
 
         /// <summary>Loads the whole folder tree from the server.</summary>
         public void startUp()

@@ -158,6 +158,7 @@ namespace AddinExpress.OL
             ADXOlForm form = (ADXOlForm)Activator.CreateInstance(formType);
             form.InspectorObj = inspector;
             form.TopLevel = false; // embedded in the inspector window
+            form.FormBorderStyle = FormBorderStyle.None;
             form.Disposed += (s, e) => forms.Remove(form);
             forms.Add(form);
             form.RaiseBeforeFormShow();

@@ -234,6 +234,15 @@ public class AddinTests
     }
 
     [Test]
+    public void AboutShowsTheAddinsVersion()
+    {
+        Click("About");
+        Form about = Application.OpenForms.OfType<LDOfficeCore.form.LDAboutBox>().Last();
+        Assert.AreEqual("BelleLia " + typeof(AddinModule).Assembly.GetName().Version, Find<Label>(about).Text);
+        about.Close();
+    }
+
+    [Test]
     public void SettingsTestRefusesAWrongKeyAndOkSavesTheKeyEncrypted()
     {
         File.Delete(OutlookConfigXML.Instance.configFilename);

@@ -62,6 +62,7 @@ public class AddinTests
         {
             Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal);
             if (form != null && next < answers.Length) answers[next++](form);
+            else if (form != null) { next++; form.Close(); } // an unexpected dialog fails the test instead of waiting
         };
         timer.Start();
         action();

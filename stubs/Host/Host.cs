@@ -88,7 +88,7 @@ public static class Host
     }
 
     static TextBox Editor(string text, bool readOnly) =>
-        new TextBox { Multiline = true, ReadOnly = readOnly, ScrollBars = ScrollBars.Both, Text = text.Replace("\r\n", "\n").Replace("\n", "\r\n") };
+        new TextBox { Multiline = true, AcceptsReturn = true, ReadOnly = readOnly, ScrollBars = ScrollBars.Both, Text = text.Replace("\r\n", "\n").Replace("\n", "\r\n") };
 
     static void Open(Outlook.MailItem mail)
     {

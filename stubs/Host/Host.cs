@@ -22,6 +22,7 @@ public static class Host
     [STAThread]
     public static void Main(string[] args)
     {
+        Application.ThreadException += (s, e) => MessageBox.Show(e.Exception.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
         Outlook.MAPIFolder inbox = app.GetNamespace("MAPI").GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox);
         foreach (string file in Directory.GetFiles(args[0], "*.mail").OrderBy(f => f))
         {

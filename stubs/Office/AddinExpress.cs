@@ -68,18 +68,11 @@ namespace AddinExpress.MSO
         public event ADXRibbonOnAction_EventHandler OnClick;
         public bool Clickable => Click != null || OnClick != null;
 
-        /// <summary>What Office does when the user clicks the control: an exception of the handler is shown, and the host goes on.</summary>
+        /// <summary>What Office does when the user clicks the control.</summary>
         public void PerformClick()
         {
-            try
-            {
-                Click?.Invoke(this);
-                OnClick?.Invoke(this, this, false);
-            }
-            catch (Exception e)
-            {
-                MessageBox.Show(e.Message, Caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
-            }
+            Click?.Invoke(this);
+            OnClick?.Invoke(this, this, false);
         }
     }
 

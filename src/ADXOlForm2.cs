@@ -82,7 +82,7 @@ namespace BelleLia
         {
             try
             {
-                TreeForm f = getTreeBrowser();
+                using TreeForm f = getTreeBrowser();
                 if (f.ShowDialog() == DialogResult.OK)
                 {
                     LDFolder folder = f.SelectionFolderForSave;

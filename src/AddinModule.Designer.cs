@@ -673,7 +673,8 @@ namespace BelleLia {
         TheSaveInForm.defaultFolderID = TheOutlookConfig.FolderID;
         TheSaveInForm.computeDefaultFolderPath();
         TheSaveInForm.SetWhatToSaveGB(false);
-        TheSaveInForm.Text = rm.GetString("emailSaveLocation");
+        TheSaveInForm.Text = rm.GetString("attachmentSaveLocation");
+        TheSaveInForm.firstMailSubject = null;
 
         DialogResult dr = TheSaveInForm.ShowDialog();
         if (DialogResult.OK == dr) {

@@ -175,9 +175,13 @@ namespace BelleLia
         {
             _MailItem mailItem = AddItemToFolder(folder, OlItemType.olMailItem) as _MailItem;
             // The new item is moved into the same folder, and the moved item replaces the
-            // reference that was created.
+            // reference that was created, which is released.
             if (null != mailItem)
+            {
+                _MailItem createdItem = mailItem;
                 mailItem = mailItem.Move(folder) as _MailItem;
+                ReleaseComObject(createdItem);
+            }
 
             return mailItem;
         }

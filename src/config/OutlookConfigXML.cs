@@ -173,13 +173,16 @@ namespace BelleLia.config
                             break;
                     }
                 }
-                reader.Close();
             } 
             catch (Exception e) 
             {
                 // Any read failure is shown to the user and swallowed, so the instance is still
                 // created with whatever was read so far.
                 MessageBox.Show("Exception reading in config: " + e);
+            }
+            finally
+            {
+                if (reader != null) reader.Close();
             }
         }
 

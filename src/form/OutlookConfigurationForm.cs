@@ -473,7 +473,7 @@ namespace BelleLia.form {
             if (!this.validateConnectionSettings()) return;
             if (!this.testConnection()) return;
             try {
-                TreeForm treeForm = this.getTreeForm();
+                using TreeForm treeForm = this.getTreeForm();
                 if (treeForm.ShowDialog() == DialogResult.OK) {
                     LDFolder folder = treeForm.SelectionFolderForSave;
                     var txtBox = (TextBox)sender;
@@ -490,7 +490,9 @@ namespace BelleLia.form {
                     }
                 }
             }
-            catch (Exception) {
+            catch (Exception ex) {
+                log.Error(ex, "Error folder selection");
+                MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }
         /// <summary>

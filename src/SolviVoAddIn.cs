@@ -89,15 +89,14 @@ namespace BelleLia
                             }
                         }
                     }
-                    // The result box is inside the explorer loop, so it appears once per explorer
-                    // with the running total.
-                    if (!suppressResultMB) {
-                        if (emailNumber > 0) {
-                            System.Windows.Forms.MessageBox.Show(String.Format(resources.GetString("email_successful_imported"), emailNumber));
-                        }
-                        else {
-                            System.Windows.Forms.MessageBox.Show(resources.GetString("error_mail_not_selected"), "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                        }
+                }
+                // The result box comes once, after all explorers, with the total.
+                if (!suppressResultMB) {
+                    if (emailNumber > 0) {
+                        System.Windows.Forms.MessageBox.Show(String.Format(resources.GetString("email_successful_imported"), emailNumber));
+                    }
+                    else {
+                        System.Windows.Forms.MessageBox.Show(resources.GetString("error_mail_not_selected"), "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
                 }
             }
@@ -179,10 +178,9 @@ namespace BelleLia
                                     try { fromAddress = GetSenderSMTPAddress(mailItem); }
                                     catch { };
                                 }
-                                // SendUsingAccount may be null for received items. The resulting
-                                // exception is caught by the title-composition handler below,
-                                // which leaves fileName unset.
-                                if (string.IsNullOrEmpty(fromAddress))
+                                // SendUsingAccount may be null for received items; the sender
+                                // is then left empty.
+                                if (string.IsNullOrEmpty(fromAddress) && mailItem.SendUsingAccount != null)
                                     fromAddress = mailItem.SendUsingAccount.DisplayName;
                             }
 
@@ -235,7 +233,7 @@ namespace BelleLia
                             try { fromAddress = GetSenderSMTPAddress(mailItem); }
                             catch { };
                         }
-                        if (string.IsNullOrEmpty(fromAddress))
+                        if (string.IsNullOrEmpty(fromAddress) && mailItem.SendUsingAccount != null)
                             fromAddress = mailItem.SendUsingAccount.DisplayName;
                     }
                 }
@@ -534,8 +532,9 @@ namespace BelleLia
                             // create Stream to the local tmp file 
                             System.IO.FileStream pdfFile = new System.IO.FileStream(localTempFilePath, FileMode.Create, FileAccess.Write);
 
-                            //2) get file
-                            GetPDFConversionFromLD(ldProxy, ldDoc.ID, pdfFile);
+                            //2) get file; a failed conversion is left empty for the notice below
+                            if (!GetPDFConversionFromLD(ldProxy, ldDoc.ID, pdfFile))
+                                pdfFile.SetLength(0);
                             pdfFile.Flush();
                             pdfFile.Close();
                         }
@@ -586,10 +585,14 @@ namespace BelleLia
                             // create Stream to the local tmp file 
                             System.IO.FileStream ldFile = new System.IO.FileStream(localTempFilePath, FileMode.Create, FileAccess.Write);
 
-                            //2) get file
-                            GetFileFromLD(ldProxy, ldDoc.ID, ldFile);
+                            //2) get file; a failed download is not attached
+                            bool fileRetrieved = GetFileFromLD(ldProxy, ldDoc.ID, ldFile);
                             ldFile.Flush();
                             ldFile.Close();
+                            if (!fileRetrieved) {
+                                File.Delete(localTempFilePath);
+                                MessageBox.Show(String.Format(resources.GetString("unableToRetrieveFile"), filesNamesToDownload[k]), "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            }
                         }
                     }
 
@@ -667,8 +670,7 @@ namespace BelleLia
                 if (!string.IsNullOrEmpty(configXML.Language))
                     attLanguge = configXML.Language;
 
-                // This sets the shared field read by ImportSingleMailAttachments. Paths that do
-                // not set it reuse the last value, which starts as true.
+                // This sets the shared field read by ImportSingleMailAttachments.
                 attachmentSelectionEnabled = configXML.AttachmentSelectionEnabled;
                 for (int i = 1; i <= selection.Count; i++) {
                     Object selectionItem = selection[i];
@@ -884,6 +886,7 @@ namespace BelleLia
                 if (!CheckFeatureEnabled(account))
                     return;
 
+                attachmentSelectionEnabled = configXML.AttachmentSelectionEnabled;
                 for (int i = 1; i <= selection.Count; i++) {
                     Object selected = selection[i];
                     if (selected is _MailItem) {
@@ -1129,10 +1132,12 @@ namespace BelleLia
                     if (!string.IsNullOrEmpty(_configXML.Language))
                         attLanguge = _configXML.Language;
 
+                    attachmentSelectionEnabled = _configXML.AttachmentSelectionEnabled;
                     attachmentNumber = ImportSingleMailAttachments(_SID, mailItem, targetFolderID, attLanguge, importedDocumentID);
                 }
 
-                System.Windows.Forms.MessageBox.Show(String.Format(resources.GetString("items_successfully_imported"), 1 /*emailNumber*/, attachmentNumber));
+                if (importedDocumentID > -1L)
+                    System.Windows.Forms.MessageBox.Show(String.Format(resources.GetString("items_successfully_imported"), 1 /*emailNumber*/, attachmentNumber));
             }
             catch (Exception e) {
                 log.Error(e, "Exception during ItemSend");

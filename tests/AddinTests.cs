@@ -116,6 +116,15 @@ public class AddinTests
         StringAssert.Contains("<folderId>5</folderId>", Meta(msg));
         StringAssert.Contains("ann@example.org", Meta(msg));
         StringAssert.Contains("Subject: Quarterly report", File.ReadAllText(msg, System.Text.Encoding.Unicode));
+
+        // An Exchange sender that resolves to no address, with title composition on
+        Outlook.MailItem exchange = Mail("From Exchange");
+        exchange.SenderEmailType = "EX";
+        exchange.SenderEmailAddress = "/o=ExchangeLabs/cn=ann";
+        OutlookConfigXML.Instance.TitleCompEnabled = true;
+        try { Select(exchange); Click("Save e-mail(s)", Ok, Ok); }
+        finally { OutlookConfigXML.Instance.TitleCompEnabled = false; }
+        StringAssert.Contains("<name>sendername</name><stringValue>Ann</stringValue>", Meta(Stored("Ann *From Exchange*.msg").Single()));
     }
 
     [Test]
@@ -141,6 +150,13 @@ public class AddinTests
         string mailId = Path.GetFileName(Path.GetDirectoryName(Stored("Both parts.msg").Single()));
         string attachmentId = Path.GetFileName(Path.GetDirectoryName(Stored("both.txt").Single()));
         CollectionAssert.Contains(File.ReadAllLines(Path.Combine(Data, "links.txt")).Select(l => string.Join(" ", l.Split('\t').Take(2))), mailId + " " + attachmentId);
+
+        // With attachment selection on, the attachments are chosen in a dialog
+        OutlookConfigXML.Instance.AttachmentSelectionEnabled = true;
+        Select(Mail("Both chosen", "chosen.txt"));
+        try { Click("Save to the server", f => { Find<RadioButton>(f, "Both").Checked = true; Ok(f); }, Ok, Ok); }
+        finally { OutlookConfigXML.Instance.AttachmentSelectionEnabled = false; }
+        Assert.AreEqual(1, Stored("chosen.txt").Length);
     }
 
     [Test]
@@ -169,20 +185,20 @@ public class AddinTests
     }
 
     /// <summary>Files an attachment into the Archive folder (6) and opens a new mail to attach it to.</summary>
-    static Outlook.MailItem ComposeWithServerFile(string name, Action<Form> choose)
+    static Outlook.MailItem ComposeWithServerFile(string name, Action<Form> choose, params Action<Form>[] after)
     {
         Select(Mail("Filed " + name, name));
         Click("Import attachment(s)", f => { ((BelleLia.form.SaveInForm)f).targetFolderID = 6; Ok(f); }, Ok);
         Outlook.MailItem mail = new Outlook.MailItem(app);
         Open(mail);
-        Click("Attach files", f =>
+        Click("Attach files", new Action<Form>[] { f =>
         {
             TreeView tree = Find<TreeView>(f);
             tree.SelectedNode = tree.Nodes[0].Nodes.Cast<TreeNode>().First(n => n.Text == "Archive");
             Find<ListView>(f).Items.Cast<ListViewItem>().First(i => i.Text == name).Checked = true;
             choose(f);
             Ok(f);
-        });
+        } }.Concat(after).ToArray());
         return mail;
     }
 
@@ -195,6 +211,12 @@ public class AddinTests
         string text = System.Text.Encoding.ASCII.GetString(pdf.Data);
         StringAssert.StartsWith("%PDF", text);
         StringAssert.Contains("content of contract.txt", text);
+
+        // A file the server cannot hand out is not attached, and the user is told
+        string caption = null;
+        Outlook.MailItem lost = ComposeWithServerFile("lost.txt", f => File.Delete(Stored("lost.txt").Single()), f => { caption = f.Text; Ok(f); });
+        Assert.IsEmpty(lost.Attachments);
+        Assert.AreEqual("Error", caption);
     }
 
     [Test]
@@ -219,6 +241,16 @@ public class AddinTests
         pane.Dispose();
         StringAssert.Contains("<folderId>6</folderId>", Meta(Stored("Outgoing.msg").Single()));
         Assert.AreEqual(6, FolderCache.GetInstance(10).GetItems().First().ID);
+
+        // A mail the server refuses is reported once, and not as filed
+        Outlook.MailItem refused = new Outlook.MailItem(app) { Subject = "Refused" };
+        pane = (ADXOlForm2)module.GetContainer().Components.OfType<AddinExpress.OL.ADXOlFormsManager>().Single()
+            .InspectorOpened(Open(refused), AddinExpress.OL.ADXOlInspectorMode.Compose).Single();
+        pane.checkBoxSaveMailItemFolder.Checked = true;
+        OutlookConfigXML.Instance.ApiKey = "wrong";
+        try { Answering(() => module.GetContainer().Components.OfType<ADXOutlookAppEvents>().Single().RaiseItemSend(refused), Ok); }
+        finally { OutlookConfigXML.Instance.ApiKey = Key; pane.Dispose(); }
+        Assert.IsEmpty(Stored("Refused.msg"));
     }
 
     [Test]

@@ -29,8 +29,8 @@ namespace BelleLia {
     private SolviVoAddIn solvivoAddin;
     private ADXCommandBarButton importAttachmentButton;
     private ADXRibbonTab composeRibbonTab;
-    private ADXRibbonGroup adxRibbonGroup1;
-    private ADXRibbonButton adxRibbonButton1;
+    private ADXRibbonGroup actionsRibbonGroup;
+    private ADXRibbonButton attachmentRibbonButton;
     private ADXCommandBarButton aboutButton;
     private ADXRibbonTab mainRibbonTab;
     private ADXRibbonGroup importRibbonGroup;
@@ -44,7 +44,7 @@ namespace BelleLia {
     private ADXRibbonButton aboutRibbonMenuButton;
     private ImageList imageList32;
     private ADXRibbonContextMenu emailContextMenu;
-    private ADXRibbonMenuSeparator adxRibbonMenuSeparator3;
+    private ADXRibbonMenuSeparator emailContextMenuSeparator;
     private ADXRibbonButton saveInSolviVoRibbonButton;
     private OutlookConfigurationForm outlookConfig;
     private SaveInForm saveInForm;
@@ -52,12 +52,12 @@ namespace BelleLia {
     private ADXOlFormsManager adxOlFormsManager1;
     private ADXOlFormsCollectionItem adxOlFormsCollectionItem1;
     private ADXRibbonTab readRibbonTab;
-    private ADXRibbonGroup adxRibbonGroup2;
+    private ADXRibbonGroup uploadRibbonGroup;
     private ADXRibbonButton uploadAttachmentsButton;
     private ADXRibbonButton uploadMessageButton;
     private ADXRibbonContextMenu folderContextMenu;
-    private ADXRibbonMenuSeparator adxRibbonMenuSeparator1;
-    private ADXRibbonButton viewRegistryRibbonButton;
+    private ADXRibbonMenuSeparator folderContextMenuSeparator;
+    private ADXRibbonButton activityLogRibbonButton;
     private ImageList imageList64;
     #region Constructor, used by Add-in Express 
     public AddinModule() {
@@ -80,8 +80,8 @@ namespace BelleLia {
       configure.Caption = OutlookStrings.configure;
       aboutButton.Caption = OutlookStrings.about;
 
-      adxRibbonGroup1.Caption = OutlookStrings.actions;
-      adxRibbonButton1.Caption = OutlookStrings.attachFiles;
+      actionsRibbonGroup.Caption = OutlookStrings.actions;
+      attachmentRibbonButton.Caption = OutlookStrings.attachFiles;
 
       importRibbonGroup.Caption = OutlookStrings.save;
       emailsRibbonButton.Caption = OutlookStrings.emails;
@@ -258,9 +258,7 @@ namespace BelleLia {
     }
 
     private void configure_Click(object sender) {
-      DialogResult dr = TheOutlookConfig.ShowDialog();
-      if (dr == DialogResult.OK) {
-      }
+      TheOutlookConfig.ShowDialog();
     }
 
     private void about_Click(object sender) {
@@ -284,8 +282,8 @@ namespace BelleLia {
       this.configure = new AddinExpress.MSO.ADXCommandBarButton(this.components);
       this.aboutButton = new AddinExpress.MSO.ADXCommandBarButton(this.components);
       this.composeRibbonTab = new AddinExpress.MSO.ADXRibbonTab(this.components);
-      this.adxRibbonGroup1 = new AddinExpress.MSO.ADXRibbonGroup(this.components);
-      this.adxRibbonButton1 = new AddinExpress.MSO.ADXRibbonButton(this.components);
+      this.actionsRibbonGroup = new AddinExpress.MSO.ADXRibbonGroup(this.components);
+      this.attachmentRibbonButton = new AddinExpress.MSO.ADXRibbonButton(this.components);
       this.imageList64 = new System.Windows.Forms.ImageList(this.components);
       this.imageList32 = new System.Windows.Forms.ImageList(this.components);
       this.mainRibbonTab = new AddinExpress.MSO.ADXRibbonTab(this.components);
@@ -299,18 +297,18 @@ namespace BelleLia {
       this.helpRibbonMenuButton = new AddinExpress.MSO.ADXRibbonButton(this.components);
       this.aboutRibbonMenuButton = new AddinExpress.MSO.ADXRibbonButton(this.components);
       this.emailContextMenu = new AddinExpress.MSO.ADXRibbonContextMenu(this.components);
-      this.adxRibbonMenuSeparator3 = new AddinExpress.MSO.ADXRibbonMenuSeparator(this.components);
+      this.emailContextMenuSeparator = new AddinExpress.MSO.ADXRibbonMenuSeparator(this.components);
       this.saveInSolviVoRibbonButton = new AddinExpress.MSO.ADXRibbonButton(this.components);
       this.adxOutlookEvents = new AddinExpress.MSO.ADXOutlookAppEvents(this.components);
       this.adxOlFormsManager1 = new AddinExpress.OL.ADXOlFormsManager(this.components);
       this.adxOlFormsCollectionItem1 = new AddinExpress.OL.ADXOlFormsCollectionItem(this.components);
       this.readRibbonTab = new AddinExpress.MSO.ADXRibbonTab(this.components);
-      this.adxRibbonGroup2 = new AddinExpress.MSO.ADXRibbonGroup(this.components);
+      this.uploadRibbonGroup = new AddinExpress.MSO.ADXRibbonGroup(this.components);
       this.uploadMessageButton = new AddinExpress.MSO.ADXRibbonButton(this.components);
       this.uploadAttachmentsButton = new AddinExpress.MSO.ADXRibbonButton(this.components);
       this.folderContextMenu = new AddinExpress.MSO.ADXRibbonContextMenu(this.components);
-      this.adxRibbonMenuSeparator1 = new AddinExpress.MSO.ADXRibbonMenuSeparator(this.components);
-      this.viewRegistryRibbonButton = new AddinExpress.MSO.ADXRibbonButton(this.components);
+      this.folderContextMenuSeparator = new AddinExpress.MSO.ADXRibbonMenuSeparator(this.components);
+      this.activityLogRibbonButton = new AddinExpress.MSO.ADXRibbonButton(this.components);
       // 
       // mainMenu
       // 
@@ -373,28 +371,28 @@ namespace BelleLia {
       // composeRibbonTab
       // 
       this.composeRibbonTab.Caption = "SolviVo";
-      this.composeRibbonTab.Controls.Add(this.adxRibbonGroup1);
+      this.composeRibbonTab.Controls.Add(this.actionsRibbonGroup);
       this.composeRibbonTab.Id = "adxRibbonTab_6434a7c798ec4ab98de134d16472e644";
       this.composeRibbonTab.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookMailCompose;
       // 
-      // adxRibbonGroup1
+      // actionsRibbonGroup
       // 
-      this.adxRibbonGroup1.Caption = "Actions";
-      this.adxRibbonGroup1.Controls.Add(this.adxRibbonButton1);
-      this.adxRibbonGroup1.Id = "adxRibbonGroup_5a4499f5eae34ad494350bd6874931fc";
-      this.adxRibbonGroup1.ImageTransparentColor = System.Drawing.Color.Transparent;
-      this.adxRibbonGroup1.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookMailCompose;
+      this.actionsRibbonGroup.Caption = "Actions";
+      this.actionsRibbonGroup.Controls.Add(this.attachmentRibbonButton);
+      this.actionsRibbonGroup.Id = "adxRibbonGroup_5a4499f5eae34ad494350bd6874931fc";
+      this.actionsRibbonGroup.ImageTransparentColor = System.Drawing.Color.Transparent;
+      this.actionsRibbonGroup.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookMailCompose;
       // 
-      // adxRibbonButton1
+      // attachmentRibbonButton
       // 
-      this.adxRibbonButton1.Caption = "Attach Files";
-      this.adxRibbonButton1.Id = "adxRibbonButton_94f2804839fa4bbe8e4959ff46e570b0";
-      this.adxRibbonButton1.Image = 4;
-      this.adxRibbonButton1.ImageList = this.imageList64;
-      this.adxRibbonButton1.ImageTransparentColor = System.Drawing.Color.Transparent;
-      this.adxRibbonButton1.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookMailCompose;
-      this.adxRibbonButton1.Size = AddinExpress.MSO.ADXRibbonXControlSize.RibbonXControlSizeLarge;
-      this.adxRibbonButton1.OnClick += new AddinExpress.MSO.ADXRibbonOnAction_EventHandler(this.attachmentRibbonButton_OnClick);
+      this.attachmentRibbonButton.Caption = "Attach Files";
+      this.attachmentRibbonButton.Id = "adxRibbonButton_94f2804839fa4bbe8e4959ff46e570b0";
+      this.attachmentRibbonButton.Image = 4;
+      this.attachmentRibbonButton.ImageList = this.imageList64;
+      this.attachmentRibbonButton.ImageTransparentColor = System.Drawing.Color.Transparent;
+      this.attachmentRibbonButton.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookMailCompose;
+      this.attachmentRibbonButton.Size = AddinExpress.MSO.ADXRibbonXControlSize.RibbonXControlSizeLarge;
+      this.attachmentRibbonButton.OnClick += new AddinExpress.MSO.ADXRibbonOnAction_EventHandler(this.attachmentRibbonButton_OnClick);
       // 
       // imageList64
       // 
@@ -524,15 +522,15 @@ namespace BelleLia {
       // 
       this.emailContextMenu.ContextMenuNames.Add("Outlook.Explorer.ContextMenuMailItem");
       this.emailContextMenu.ContextMenuNames.Add("Outlook.Explorer.ContextMenuMultipleItems");
-      this.emailContextMenu.Controls.Add(this.adxRibbonMenuSeparator3);
+      this.emailContextMenu.Controls.Add(this.emailContextMenuSeparator);
       this.emailContextMenu.Controls.Add(this.saveInSolviVoRibbonButton);
       this.emailContextMenu.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookExplorer;
       // 
-      // adxRibbonMenuSeparator3
+      // emailContextMenuSeparator
       // 
-      this.adxRibbonMenuSeparator3.Caption = "adxRibbonMenuSeparator1";
-      this.adxRibbonMenuSeparator3.Id = "adxRibbonMenuSeparator_6f023342dc844b5eb24c1a8ca7d4126a";
-      this.adxRibbonMenuSeparator3.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookExplorer;
+      this.emailContextMenuSeparator.Caption = "adxRibbonMenuSeparator1";
+      this.emailContextMenuSeparator.Id = "adxRibbonMenuSeparator_6f023342dc844b5eb24c1a8ca7d4126a";
+      this.emailContextMenuSeparator.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookExplorer;
       // 
       // saveInSolviVoRibbonButton
       // 
@@ -564,20 +562,20 @@ namespace BelleLia {
       // readRibbonTab
       // 
       this.readRibbonTab.Caption = "readRibbonTab";
-      this.readRibbonTab.Controls.Add(this.adxRibbonGroup2);
+      this.readRibbonTab.Controls.Add(this.uploadRibbonGroup);
       this.readRibbonTab.Id = "adxRibbonTab_5dffdbea9530427396ff8aacc39feced";
       this.readRibbonTab.IdMso = "TabReadMessage";
       this.readRibbonTab.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookMailRead;
       // 
-      // adxRibbonGroup2
+      // uploadRibbonGroup
       // 
-      this.adxRibbonGroup2.Caption = "SolviVo";
-      this.adxRibbonGroup2.Controls.Add(this.uploadMessageButton);
-      this.adxRibbonGroup2.Controls.Add(this.uploadAttachmentsButton);
-      this.adxRibbonGroup2.Id = "adxRibbonGroup_bb37fbb781bb44e8a7d1ee560930237e";
-      this.adxRibbonGroup2.ImageTransparentColor = System.Drawing.Color.Transparent;
-      this.adxRibbonGroup2.InsertAfterIdMso = "GroupRespond";
-      this.adxRibbonGroup2.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookMailRead;
+      this.uploadRibbonGroup.Caption = "SolviVo";
+      this.uploadRibbonGroup.Controls.Add(this.uploadMessageButton);
+      this.uploadRibbonGroup.Controls.Add(this.uploadAttachmentsButton);
+      this.uploadRibbonGroup.Id = "adxRibbonGroup_bb37fbb781bb44e8a7d1ee560930237e";
+      this.uploadRibbonGroup.ImageTransparentColor = System.Drawing.Color.Transparent;
+      this.uploadRibbonGroup.InsertAfterIdMso = "GroupRespond";
+      this.uploadRibbonGroup.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookMailRead;
       // 
       // uploadMessageButton
       // 
@@ -604,25 +602,25 @@ namespace BelleLia {
       // folderContextMenu
       // 
       this.folderContextMenu.ContextMenuNames.Add("Outlook.Explorer.ContextMenuFolder");
-      this.folderContextMenu.Controls.Add(this.adxRibbonMenuSeparator1);
-      this.folderContextMenu.Controls.Add(this.viewRegistryRibbonButton);
+      this.folderContextMenu.Controls.Add(this.folderContextMenuSeparator);
+      this.folderContextMenu.Controls.Add(this.activityLogRibbonButton);
       this.folderContextMenu.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookExplorer;
       // 
-      // adxRibbonMenuSeparator1
+      // folderContextMenuSeparator
       // 
-      this.adxRibbonMenuSeparator1.Caption = "adxRibbonMenuSeparator1";
-      this.adxRibbonMenuSeparator1.Id = "adxRibbonMenuSeparator_fa4e3e7ad0234ebba44bfe3238d125d9";
-      this.adxRibbonMenuSeparator1.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookExplorer;
+      this.folderContextMenuSeparator.Caption = "adxRibbonMenuSeparator1";
+      this.folderContextMenuSeparator.Id = "adxRibbonMenuSeparator_fa4e3e7ad0234ebba44bfe3238d125d9";
+      this.folderContextMenuSeparator.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookExplorer;
       // 
-      // viewRegistryRibbonButton
+      // activityLogRibbonButton
       // 
-      this.viewRegistryRibbonButton.Caption = "Activity Log";
-      this.viewRegistryRibbonButton.Id = "adxRibbonButton_37655a17607942f589aa6f4fadd580f4";
-      this.viewRegistryRibbonButton.Image = 6;
-      this.viewRegistryRibbonButton.ImageList = this.imageList64;
-      this.viewRegistryRibbonButton.ImageTransparentColor = System.Drawing.Color.Transparent;
-      this.viewRegistryRibbonButton.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookExplorer;
-      this.viewRegistryRibbonButton.OnClick += new AddinExpress.MSO.ADXRibbonOnAction_EventHandler(this.viewRegistryRibbonButton_OnClick);
+      this.activityLogRibbonButton.Caption = "Activity Log";
+      this.activityLogRibbonButton.Id = "adxRibbonButton_37655a17607942f589aa6f4fadd580f4";
+      this.activityLogRibbonButton.Image = 6;
+      this.activityLogRibbonButton.ImageList = this.imageList64;
+      this.activityLogRibbonButton.ImageTransparentColor = System.Drawing.Color.Transparent;
+      this.activityLogRibbonButton.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookExplorer;
+      this.activityLogRibbonButton.OnClick += new AddinExpress.MSO.ADXRibbonOnAction_EventHandler(this.activityLogRibbonButton_OnClick);
       // 
       // AddinModule
       // 
@@ -689,8 +687,8 @@ namespace BelleLia {
       }
     }
 
-    private void viewRegistryRibbonButton_OnClick(object sender, AddinExpress.MSO.IRibbonControl control, bool pressed) {
-      viewRegistry_Click(sender);
+    private void activityLogRibbonButton_OnClick(object sender, AddinExpress.MSO.IRibbonControl control, bool pressed) {
+      activityLog_Click(sender);
     }
 
     private void saveInSolviVoRibbonButton_OnClick(object sender, AddinExpress.MSO.IRibbonControl control, bool pressed) {
@@ -909,13 +907,13 @@ namespace BelleLia {
       SessionManager.ShutDown();
     }
 
-    private void viewRegistry_Click(object sender) {
-      ActivityLogForm log = new ActivityLogForm();
-      log.Messages = OutlookItemsEventsWF.Messages;
-      log.CountImported = OutlookItemsEventsWF.CountImported;
-      log.CountProcessed = OutlookItemsEventsWF.CountProcessed;
+    private void activityLog_Click(object sender) {
+      ActivityLogForm activityLog = new ActivityLogForm();
+      activityLog.Messages = OutlookItemsEventsWF.Messages;
+      activityLog.CountImported = OutlookItemsEventsWF.CountImported;
+      activityLog.CountProcessed = OutlookItemsEventsWF.CountProcessed;
 
-      log.Show();
+      activityLog.Show();
     }
   }
 

@@ -29,12 +29,12 @@ namespace BelleLia
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ADXOlForm2));
             this.logoPictureBox = new System.Windows.Forms.PictureBox();
             this.comboBoxLastSaved = new System.Windows.Forms.ComboBox();
-            this.label2 = new System.Windows.Forms.Label();
-            this.button2 = new System.Windows.Forms.Button();
+            this.labelFilingLocation = new System.Windows.Forms.Label();
+            this.browseButton = new System.Windows.Forms.Button();
             this.textBoxSaveMailItemFolder = new System.Windows.Forms.TextBox();
-            this.label1 = new System.Windows.Forms.Label();
+            this.labelFilingToolbar = new System.Windows.Forms.Label();
             this.checkBoxSaveMailItemFolder = new System.Windows.Forms.CheckBox();
-            this.checkBoxSaveMailIAttachmentsFolder = new System.Windows.Forms.CheckBox();
+            this.checkBoxSaveMailAttachmentsFolder = new System.Windows.Forms.CheckBox();
             ((System.ComponentModel.ISupportInitialize)(this.logoPictureBox)).BeginInit();
             this.SuspendLayout();
             // 
@@ -64,26 +64,26 @@ namespace BelleLia
             this.comboBoxLastSaved.TabIndex = 33;
             this.comboBoxLastSaved.SelectedIndexChanged += new System.EventHandler(this.comboBoxLastSaved_SelectedIndexChanged);
             // 
-            // label2
+            // labelFilingLocation
             // 
-            this.label2.AutoSize = true;
-            this.label2.Location = new System.Drawing.Point(20, 184);
-            this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size(182, 17);
-            this.label2.TabIndex = 32;
-            this.label2.Text = "Please select filing location:";
+            this.labelFilingLocation.AutoSize = true;
+            this.labelFilingLocation.Location = new System.Drawing.Point(20, 184);
+            this.labelFilingLocation.Name = "labelFilingLocation";
+            this.labelFilingLocation.Size = new System.Drawing.Size(182, 17);
+            this.labelFilingLocation.TabIndex = 32;
+            this.labelFilingLocation.Text = "Please select filing location:";
             // 
-            // button2
+            // browseButton
             // 
-            this.button2.AutoEllipsis = true;
-            this.button2.Location = new System.Drawing.Point(222, 207);
-            this.button2.Name = "button2";
-            this.button2.Size = new System.Drawing.Size(75, 23);
-            this.button2.TabIndex = 31;
-            this.button2.Tag = "";
-            this.button2.Text = "Browse";
-            this.button2.UseVisualStyleBackColor = true;
-            this.button2.Click += new System.EventHandler(this.button2_Click);
+            this.browseButton.AutoEllipsis = true;
+            this.browseButton.Location = new System.Drawing.Point(222, 207);
+            this.browseButton.Name = "browseButton";
+            this.browseButton.Size = new System.Drawing.Size(75, 23);
+            this.browseButton.TabIndex = 31;
+            this.browseButton.Tag = "";
+            this.browseButton.Text = "Browse";
+            this.browseButton.UseVisualStyleBackColor = true;
+            this.browseButton.Click += new System.EventHandler(this.browseButton_Click);
             // 
             // textBoxSaveMailItemFolder
             // 
@@ -95,14 +95,14 @@ namespace BelleLia
             this.textBoxSaveMailItemFolder.Size = new System.Drawing.Size(193, 23);
             this.textBoxSaveMailItemFolder.TabIndex = 30;
             // 
-            // label1
+            // labelFilingToolbar
             // 
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(19, 79);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(132, 17);
-            this.label1.TabIndex = 29;
-            this.label1.Text = "Email Filing Toolbar";
+            this.labelFilingToolbar.AutoSize = true;
+            this.labelFilingToolbar.Location = new System.Drawing.Point(19, 79);
+            this.labelFilingToolbar.Name = "labelFilingToolbar";
+            this.labelFilingToolbar.Size = new System.Drawing.Size(132, 17);
+            this.labelFilingToolbar.TabIndex = 29;
+            this.labelFilingToolbar.Text = "Email Filing Toolbar";
             // 
             // checkBoxSaveMailItemFolder
             // 
@@ -115,27 +115,27 @@ namespace BelleLia
             this.checkBoxSaveMailItemFolder.UseVisualStyleBackColor = true;
             this.checkBoxSaveMailItemFolder.CheckStateChanged += new System.EventHandler(this.checkBoxSaveMailItemFolder_CheckStateChanged);
             // 
-            // checkBoxSaveMailIAttachmentsFolder
+            // checkBoxSaveMailAttachmentsFolder
             // 
-            this.checkBoxSaveMailIAttachmentsFolder.AutoSize = true;
-            this.checkBoxSaveMailIAttachmentsFolder.Location = new System.Drawing.Point(20, 148);
-            this.checkBoxSaveMailIAttachmentsFolder.Name = "checkBoxSaveMailIAttachmentsFolder";
-            this.checkBoxSaveMailIAttachmentsFolder.Size = new System.Drawing.Size(133, 21);
-            this.checkBoxSaveMailIAttachmentsFolder.TabIndex = 34;
-            this.checkBoxSaveMailIAttachmentsFolder.Text = "File attachments";
-            this.checkBoxSaveMailIAttachmentsFolder.UseVisualStyleBackColor = true;
-            this.checkBoxSaveMailIAttachmentsFolder.CheckStateChanged += new System.EventHandler(this.checkBoxSaveMailIAttachmentsFolder_CheckStateChanged);
+            this.checkBoxSaveMailAttachmentsFolder.AutoSize = true;
+            this.checkBoxSaveMailAttachmentsFolder.Location = new System.Drawing.Point(20, 148);
+            this.checkBoxSaveMailAttachmentsFolder.Name = "checkBoxSaveMailAttachmentsFolder";
+            this.checkBoxSaveMailAttachmentsFolder.Size = new System.Drawing.Size(133, 21);
+            this.checkBoxSaveMailAttachmentsFolder.TabIndex = 34;
+            this.checkBoxSaveMailAttachmentsFolder.Text = "File attachments";
+            this.checkBoxSaveMailAttachmentsFolder.UseVisualStyleBackColor = true;
+            this.checkBoxSaveMailAttachmentsFolder.CheckStateChanged += new System.EventHandler(this.checkBoxSaveMailAttachmentsFolder_CheckStateChanged);
             // 
             // ADXOlForm2
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(120F, 120F);
             this.ClientSize = new System.Drawing.Size(315, 300);
-            this.Controls.Add(this.checkBoxSaveMailIAttachmentsFolder);
+            this.Controls.Add(this.checkBoxSaveMailAttachmentsFolder);
             this.Controls.Add(this.comboBoxLastSaved);
-            this.Controls.Add(this.label2);
-            this.Controls.Add(this.button2);
+            this.Controls.Add(this.labelFilingLocation);
+            this.Controls.Add(this.browseButton);
             this.Controls.Add(this.textBoxSaveMailItemFolder);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.labelFilingToolbar);
             this.Controls.Add(this.checkBoxSaveMailItemFolder);
             this.Controls.Add(this.logoPictureBox);
             this.Location = new System.Drawing.Point(0, 0);

@@ -29,12 +29,12 @@ namespace BelleLia
         /// </summary>
         public static LDFolder targetFolder = null;
         private System.Windows.Forms.ComboBox comboBoxLastSaved;
-        private System.Windows.Forms.Label label2;
-        public System.Windows.Forms.Button button2;
+        private System.Windows.Forms.Label labelFilingLocation;
+        public System.Windows.Forms.Button browseButton;
         public System.Windows.Forms.TextBox textBoxSaveMailItemFolder;
-        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label labelFilingToolbar;
         public System.Windows.Forms.CheckBox checkBoxSaveMailItemFolder;
-        public System.Windows.Forms.CheckBox checkBoxSaveMailIAttachmentsFolder;
+        public System.Windows.Forms.CheckBox checkBoxSaveMailAttachmentsFolder;
         private ResourceManager resources = null;
 
         public ADXOlForm2()
@@ -45,12 +45,12 @@ namespace BelleLia
 
             // Texts
             resources = new ResourceManager(typeof(OutlookStrings));
-            label1.Text =  resources.GetString("emailFilingToolbar");
+            labelFilingToolbar.Text =  resources.GetString("emailFilingToolbar");
             checkBoxSaveMailItemFolder.Text =  resources.GetString("fileThisEmail");
-            label2.Text =  resources.GetString("selectFilingLocation");
+            labelFilingLocation.Text =  resources.GetString("selectFilingLocation");
             this.Text =  resources.GetString("saveInSolviVo");
-            button2.Text =  resources.GetString("browse");
-            checkBoxSaveMailIAttachmentsFolder.Text =  resources.GetString("fileAttachments");
+            browseButton.Text =  resources.GetString("browse");
+            checkBoxSaveMailAttachmentsFolder.Text =  resources.GetString("fileAttachments");
 
             // Initialize the target folder with the last saved (if exists)
             if (ADXOlForm2.targetFolder != null) textBoxSaveMailItemFolder.Text = ADXOlForm2.targetFolder.Path; else textBoxSaveMailItemFolder.Text = "";
@@ -78,7 +78,7 @@ namespace BelleLia
             comboBoxLastSaved.ValueMember = "ID";
         }
 
-        private void button2_Click(object sender, System.EventArgs e)
+        private void browseButton_Click(object sender, System.EventArgs e)
         {
             try
             {
@@ -196,9 +196,9 @@ namespace BelleLia
         /// Filing attachments implies filing the email. Setting the other box fires its handler,
         /// but with the box checked that handler does nothing, so the two cannot loop.
         /// </summary>
-        private void checkBoxSaveMailIAttachmentsFolder_CheckStateChanged(object sender, EventArgs e)
+        private void checkBoxSaveMailAttachmentsFolder_CheckStateChanged(object sender, EventArgs e)
         {
-            if (this.checkBoxSaveMailIAttachmentsFolder.Checked)
+            if (this.checkBoxSaveMailAttachmentsFolder.Checked)
             {
                 this.checkBoxSaveMailItemFolder.Checked = true;
             }
@@ -212,7 +212,7 @@ namespace BelleLia
         {
             if (!this.checkBoxSaveMailItemFolder.Checked)
             {
-                this.checkBoxSaveMailIAttachmentsFolder.Checked = false;
+                this.checkBoxSaveMailAttachmentsFolder.Checked = false;
             }
         }
     }

@@ -1122,7 +1122,7 @@ namespace BelleLia
                 int attachmentNumber = 0;
                 // Attachments are imported only when the email import succeeded, meaning the ID is
                 // not -1, so they can be linked to it.
-                if (olForm.checkBoxSaveMailIAttachmentsFolder.Checked && importedDocumentID > -1L) {
+                if (olForm.checkBoxSaveMailAttachmentsFolder.Checked && importedDocumentID > -1L) {
                     BelleLia.config.OutlookConfigXML _configXML = BelleLia.config.OutlookConfigXML.Instance;
                     LDAccount _account = _configXML.getAccount();
                     initServices(_account);

@@ -24,9 +24,9 @@ namespace BelleLia.form {
         private Label labelLanguage;
         private ComboBox comboBoxLanguage;
         private TextBox textBoxTitleComposition;
-        private Label label1;
+        private Label labelTitleComposition;
         private CheckBox checkTitleComposition;
-        private Label labelWFtarget;
+        private Label labelWatchedFolder;
         private TextBox textBoxWatchedFolder;
         private long folderIDLong;
         private long wfolderIDLong;
@@ -142,9 +142,9 @@ namespace BelleLia.form {
             labelLanguage = new System.Windows.Forms.Label();
             comboBoxLanguage = new System.Windows.Forms.ComboBox();
             textBoxTitleComposition = new System.Windows.Forms.TextBox();
-            label1 = new System.Windows.Forms.Label();
+            labelTitleComposition = new System.Windows.Forms.Label();
             checkTitleComposition = new System.Windows.Forms.CheckBox();
-            labelWFtarget = new System.Windows.Forms.Label();
+            labelWatchedFolder = new System.Windows.Forms.Label();
             textBoxWatchedFolder = new System.Windows.Forms.TextBox();
             toolTip1 = new System.Windows.Forms.ToolTip(this.components);
             checkAttachmentSelection = new System.Windows.Forms.CheckBox();
@@ -262,15 +262,15 @@ namespace BelleLia.form {
             textBoxTitleComposition.TabIndex = 6;
             textBoxTitleComposition.Text = "{sender} {from} {subject} {date} {time}";
             // 
-            // label1
+            // labelTitleComposition
             // 
-            label1.AutoSize = true;
-            label1.Location = new System.Drawing.Point(20, 250);
-            label1.Margin = new System.Windows.Forms.Padding(20, 10, 3, 0);
-            label1.Name = "label1";
-            label1.Size = new System.Drawing.Size(98, 20);
-            label1.TabIndex = 12;
-            label1.Text = "Title schema";
+            labelTitleComposition.AutoSize = true;
+            labelTitleComposition.Location = new System.Drawing.Point(20, 250);
+            labelTitleComposition.Margin = new System.Windows.Forms.Padding(20, 10, 3, 0);
+            labelTitleComposition.Name = "labelTitleComposition";
+            labelTitleComposition.Size = new System.Drawing.Size(98, 20);
+            labelTitleComposition.TabIndex = 12;
+            labelTitleComposition.Text = "Title schema";
             // 
             // checkTitleComposition
             // 
@@ -282,16 +282,16 @@ namespace BelleLia.form {
             checkTitleComposition.Text = "Enable automatic title composition";
             checkTitleComposition.UseVisualStyleBackColor = true;
             // 
-            // labelWFtarget
+            // labelWatchedFolder
             // 
-            labelWFtarget.AutoEllipsis = true;
-            labelWFtarget.Location = new System.Drawing.Point(20, 290);
-            labelWFtarget.Margin = new System.Windows.Forms.Padding(20, 10, 3, 0);
-            labelWFtarget.Name = "labelWFtarget";
-            labelWFtarget.Size = new System.Drawing.Size(98, 17);
-            labelWFtarget.TabIndex = 8;
-            labelWFtarget.Text = "WFldr target";
-            this.toolTip1.SetToolTip(labelWFtarget, "Watched Folder destination in SolviVo ");
+            labelWatchedFolder.AutoEllipsis = true;
+            labelWatchedFolder.Location = new System.Drawing.Point(20, 290);
+            labelWatchedFolder.Margin = new System.Windows.Forms.Padding(20, 10, 3, 0);
+            labelWatchedFolder.Name = "labelWatchedFolder";
+            labelWatchedFolder.Size = new System.Drawing.Size(98, 17);
+            labelWatchedFolder.TabIndex = 8;
+            labelWatchedFolder.Text = "WFldr target";
+            this.toolTip1.SetToolTip(labelWatchedFolder, "Watched Folder destination in SolviVo ");
             // 
             // textBoxWatchedFolder
             // 
@@ -323,7 +323,7 @@ namespace BelleLia.form {
             tableLayoutPanel1.Controls.Add(this.textBoxHost, 1, 0);
             tableLayoutPanel1.Controls.Add(this.textBoxApiKey, 1, 1);
             tableLayoutPanel1.Controls.Add(this.labelApiKey, 0, 1);
-            tableLayoutPanel1.Controls.Add(this.label1, 0, 5);
+            tableLayoutPanel1.Controls.Add(this.labelTitleComposition, 0, 5);
             tableLayoutPanel1.Controls.Add(this.checkAttachmentSelection, 1, 7);
             tableLayoutPanel1.Controls.Add(this.textBoxTitleComposition, 1, 5);
             tableLayoutPanel1.Controls.Add(this.labelLanguage, 0, 3);
@@ -331,7 +331,7 @@ namespace BelleLia.form {
             tableLayoutPanel1.Controls.Add(this.textBoxWatchedFolder, 1, 6);
             tableLayoutPanel1.Controls.Add(this.textBoxFolder, 1, 2);
             tableLayoutPanel1.Controls.Add(this.comboBoxLanguage, 1, 3);
-            tableLayoutPanel1.Controls.Add(this.labelWFtarget, 0, 6);
+            tableLayoutPanel1.Controls.Add(this.labelWatchedFolder, 0, 6);
             tableLayoutPanel1.Controls.Add(this.labelFolder, 0, 2);
             tableLayoutPanel1.Dock = System.Windows.Forms.DockStyle.Fill;
             tableLayoutPanel1.Location = new System.Drawing.Point(0, 0);

@@ -123,9 +123,9 @@ namespace BelleLia
                     featureEnabled = docLogic.CheckFeatureEnabled();
                     featureCheckPerformed = true;
                 }
-                catch (Exception checkFeatureEnabled) {
-                    log.Error(checkFeatureEnabled, "Error in CheckFeatureEnabled");
-                    System.Windows.Forms.MessageBox.Show(checkFeatureEnabled.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                catch (Exception ex) {
+                    log.Error(ex, "Error in CheckFeatureEnabled");
+                    System.Windows.Forms.MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }
 
@@ -470,8 +470,7 @@ namespace BelleLia
         }
 
         private LDOfficeCore.bean.LDDocument GetDocumentFromLD(LDOfficeCore.logic.LDProxy2 ldProxy, long docID) {
-            LDDocument ldDoc = ldProxy.getDocument(docID);
-            return ldDoc;
+            return ldProxy.getDocument(docID);
         }
     
         private bool GetFileFromLD(LDOfficeCore.logic.LDProxy2 ldProxy, long docID, System.IO.FileStream fileStream) {
@@ -617,7 +616,7 @@ namespace BelleLia
                             log.Debug("add attachment: {}", fileInfoImportedFile.FullName);
                             log.Debug("add attachment: {}", localFile);
                             currentItem.Attachments.Add(localFile, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value);
-                            ((_MailItem)currentItem).Display(System.Reflection.Missing.Value);
+                            currentItem.Display(System.Reflection.Missing.Value);
                         }
 
                         //4) delete temp files
@@ -666,9 +665,9 @@ namespace BelleLia
                 if (!CheckFeatureEnabled(account))
                     return 0;
 
-                String attLanguge = "en";
+                String attLanguage = "en";
                 if (!string.IsNullOrEmpty(configXML.Language))
-                    attLanguge = configXML.Language;
+                    attLanguage = configXML.Language;
 
                 // This sets the shared field read by ImportSingleMailAttachments.
                 attachmentSelectionEnabled = configXML.AttachmentSelectionEnabled;
@@ -677,7 +676,7 @@ namespace BelleLia
                     if (selectionItem is MailItem) {
                         emailNumber++;
                         MailItem singleEmailItem = (MailItem)selectionItem;
-                        attachmentNum += ImportSingleMailAttachments(SID, singleEmailItem, targetFolderID, attLanguge, -1);
+                        attachmentNum += ImportSingleMailAttachments(SID, singleEmailItem, targetFolderID, attLanguage, -1);
                     }
                 }
                 if (!suppressResultMB) {
@@ -693,7 +692,7 @@ namespace BelleLia
             return attachmentNum;
         }
        
-        public int ImportSingleMailAttachments(String SID, _MailItem mailItem, long targetFolderID, string attLanguge, long emailDocumentID) {
+        public int ImportSingleMailAttachments(String SID, _MailItem mailItem, long targetFolderID, string attLanguage, long emailDocumentID) {
             int attachmentNum = 0;
             if (mailItem.Attachments.Count > 0) {
                 Dictionary<string, string> selectedAttachments = new Dictionary<string, string>();
@@ -738,7 +737,7 @@ namespace BelleLia
                     FileInfo fileInfo = new FileInfo(pathString);
                     byte[] buffer = System.IO.File.ReadAllBytes(fileInfo.FullName);
                     _attDoc.fileName = fileInfo.Name;
-                    _attDoc.language = attLanguge;
+                    _attDoc.language = attLanguage;
 
                     if (attachmentSelectionEnabled) {
                         String adjustedAttachmentName = "";
@@ -791,14 +790,14 @@ namespace BelleLia
             // and ".msg" leave 248 - 21 - 4 = 223 characters for the name. If the directory alone
             // is too long, the length goes negative and Substring throws.
             if (ret.Length > 248) {//not >260 ;-)
-                string filenameWitoutExtention = System.IO.Path.GetFileNameWithoutExtension(fileName); ;
+                string filenameWithoutExtension = System.IO.Path.GetFileNameWithoutExtension(fileName);
                 string directoryPath = GetTempDirPath();
                 System.IO.FileInfo fileinfo = new System.IO.FileInfo(fileName);
                 string ext = fileinfo.Extension;
 
                 int lenFilenameMax = 248 - (directoryPath.Length + 1) - ext.Length;
 
-                fileName = filenameWitoutExtention.Substring(0, lenFilenameMax) + ext;
+                fileName = filenameWithoutExtension.Substring(0, lenFilenameMax) + ext;
                 ret = System.IO.Path.Combine(directoryPath, fileName);
             }
 
@@ -898,10 +897,10 @@ namespace BelleLia
                             // aborts the remaining selection without the summary box.
                             emailNumber++;
 
-                            String attLanguge = "en";
+                            String attLanguage = "en";
                             if (!string.IsNullOrEmpty(configXML.Language))
-                                attLanguge = configXML.Language;
-                            attachmentNum += ImportSingleMailAttachments(SID, myMailItem, targetFolder, attLanguge, importedDocumentID);
+                                attLanguage = configXML.Language;
+                            attachmentNum += ImportSingleMailAttachments(SID, myMailItem, targetFolder, attLanguage, importedDocumentID);
                         }
                         catch (System.Runtime.InteropServices.COMException) {
                             System.Windows.Forms.MessageBox.Show(resources.GetString("CannotSaveEmailLocallyMessage"), resources.GetString("CannotSaveEmailLocallyHeader"), MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1093,13 +1092,13 @@ namespace BelleLia
                 if (!CheckFeatureEnabled(account))
                     return;
 
-                String attLanguge = "en";
+                String attLanguage = "en";
                 if(!string.IsNullOrEmpty(configXML.Language)) {
-                    attLanguge = configXML.Language;
+                    attLanguage = configXML.Language;
                 }
 
                 attachmentSelectionEnabled = configXML.AttachmentSelectionEnabled;
-                attachmentNum = ImportSingleMailAttachments(SID, mailItem, targetFolder, attLanguge, -1);
+                attachmentNum = ImportSingleMailAttachments(SID, mailItem, targetFolder, attLanguage, -1);
                 emailNumber++;
                 if (!suppressResultMB) {
                     String notice = String.Format(resources.GetString("AttachmentsSavingCompleteMessage"), emailNumber, attachmentNum);
@@ -1128,12 +1127,12 @@ namespace BelleLia
                     initServices(_account);
                     String _SID = LDOfficeCore.logic.SessionManager.GetInstance(_account).GetSID();
 
-                    String attLanguge = "en";
+                    String attLanguage = "en";
                     if (!string.IsNullOrEmpty(_configXML.Language))
-                        attLanguge = _configXML.Language;
+                        attLanguage = _configXML.Language;
 
                     attachmentSelectionEnabled = _configXML.AttachmentSelectionEnabled;
-                    attachmentNumber = ImportSingleMailAttachments(_SID, mailItem, targetFolderID, attLanguge, importedDocumentID);
+                    attachmentNumber = ImportSingleMailAttachments(_SID, mailItem, targetFolderID, attLanguage, importedDocumentID);
                 }
 
                 if (importedDocumentID > -1L)
